@@ -133,6 +133,8 @@ namespace DangerWarning
             float delay = SporeBombConfig.OptStartDelay ? SporeBombConfig.FullScanStartDelaySeconds : 0f;
             _fullScanStartTime = Time.realtimeSinceStartup + Mathf.Max(0f, delay);
             SporeBombFinder.ResetCache();
+            // 换图时群系缓存立即失效，不必等 0.5 秒窗口。
+            BiomeGate.Invalidate();
 
             // Keys are gathered first because a Dictionary cannot be changed while it is being
             // enumerated.

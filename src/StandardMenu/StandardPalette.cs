@@ -106,6 +106,7 @@ namespace StandardMenu
 			changed |= Set(ref PanelTheme.ColCard,      3, 0.92f);
 			changed |= Set(ref PanelTheme.ColCardEdge,  4, 1f);
 			changed |= Set(ref PanelTheme.ColBtn,       5, 1f);
+			changed |= Set(ref PanelTheme.ColField,     6, 1f);
 			// Item 7, the accent, feeds both ColPrimary and TxtAccent.
 			changed |= Set(ref PanelTheme.ColPrimary,   7, 1f);
 			changed |= Set(ref PanelTheme.TxtMain,      8, 1f);
