@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -67,6 +69,45 @@ namespace DangerWarning.Tests
             DangerWarningConfig.Instance.MasterEnabled.Value = true;
             UnityStub.Step();
             Assert.True(line.enabled);
+        }
+    
+        [Fact]
+        public void General_AnUnboundMasterReadsOn_AndEveryFeatureNeedsBothSwitches()
+        {
+            using var scene = new TestScene();
+            ConfigEntry<bool> master = GeneralConfig.Enabled;
+            try
+            {
+                GeneralConfig.AttachMaster(null);
+                Assert.True(GeneralConfig.IsEnabled);
+                GeneralConfig.Refresh();
+                Assert.True(GeneralConfig.IsEnabled);
+            }
+            finally
+            {
+                GeneralConfig.AttachMaster(master);
+            }
+
+            var features = new (ConfigEntry<bool> Own, Func<bool> On)[]
+            {
+                (SpiderLineConfig.Enabled, () => SpiderLineConfig.IsEnabled),
+                (CondorLineConfig.Enabled, () => CondorLineConfig.Active),
+                (CondorWarningConfig.Enabled, () => CondorWarningConfig.Active),
+                (FrogBeaconConfig.Enabled, () => FrogBeaconConfig.IsEnabled),
+                (SporeBombConfig.EnabledEntry, () => SporeBombConfig.IsEnabled),
+            };
+            foreach ((ConfigEntry<bool> own, Func<bool> on) in features)
+            {
+                scene.Set(own, true);
+                Assert.True(on());
+                own.Value = false;
+                Assert.False(on());
+                own.Value = true;
+                master.Value = false;
+                Assert.False(on());
+                master.Value = true;
+                Assert.True(on());
+            }
         }
     }
 }
