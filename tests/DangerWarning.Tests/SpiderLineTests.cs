@@ -25,7 +25,7 @@ namespace DangerWarning.Tests
             Assert.Equal(new Vector3(2f, 10f, 3f), line.GetPosition(0));
             Assert.Equal(new Vector3(2f, 3f, 3f), line.GetPosition(1));
             Assert.Equal(0.2f, line.startWidth);
-            Assert.Equal(new Color(1f, 0.15f, 0.15f, 0.8f), line.startColor);
+            Assert.Equal("FF2626CC", ColorUtility.ToHtmlStringRGBA(line.startColor));
         }
 
         [Fact]

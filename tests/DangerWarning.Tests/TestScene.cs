@@ -70,6 +70,11 @@ namespace DangerWarning.Tests
             return map;
         }
 
+        public static void Near(Vector3 expected, Vector3 actual)
+        {
+            Xunit.Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"Expected {expected}, got {actual}");
+        }
+
         /// <summary>The LineRenderers that the mod made under this object.</summary>
         public static List<LineRenderer> Lines(Component owner)
         {
