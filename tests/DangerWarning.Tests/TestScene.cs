@@ -7,6 +7,14 @@ using UnityEngine;
 
 namespace DangerWarning.Tests
 {
+    /// <summary>Runs a test's own IMGUI code in OnGUI.</summary>
+    internal sealed class GuiProbe : MonoBehaviour
+    {
+        public Action Draw;
+
+        private void OnGUI() => Draw?.Invoke();
+    }
+
     /// <summary>
     /// A fresh scene for one test: the objects it builds are destroyed, and the settings it changes
     /// put back, when it is disposed.
