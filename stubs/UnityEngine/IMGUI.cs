@@ -156,7 +156,6 @@ namespace UnityEngine
 
     public sealed class GUISkin
     {
-        public Font font { get; set; }
         public GUIStyle label { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
         public GUIStyle box { get; set; } = new GUIStyle();

@@ -108,8 +108,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool activeSelf => _activeSelf;
-
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value) => _activeSelf = value;
@@ -186,10 +184,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
 
-        public int childCount => Children.Count;
-
-        public Transform GetChild(int index) => Children[index];
-
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -231,8 +225,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 

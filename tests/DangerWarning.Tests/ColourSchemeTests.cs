@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using StandardMenu;
 using UnityEngine;
@@ -16,9 +15,6 @@ namespace DangerWarning.Tests
             _plugin = plugin;
         }
 
-        private string Stored(string key) =>
-            File.ReadAllLines(_plugin.ConfigFile).First(l => l.StartsWith(key + " = ")).Substring(key.Length + 3);
-
         [Fact]
         public void Preset_WritesItsColoursToTheCfg_AndTheThemeFollowsOnTheNextFrame()
         {
@@ -30,15 +26,15 @@ namespace DangerWarning.Tests
             UnityStub.Click("高对比");
             UnityStub.Step();
             UnityStub.Step();
-            Assert.Equal("#000000", Stored("窗口背景色"));
-            Assert.Equal("#FFD24A", Stored("强调色"));
+            Assert.Equal("#000000", _plugin.Stored("窗口背景色"));
+            Assert.Equal("#FFD24A", _plugin.Stored("强调色"));
             Assert.Equal(new Color(0f, 0f, 0f, 0.97f), PanelTheme.ColWindow);
             Assert.Equal("#FFD24A", PanelTheme.ToHex(PanelTheme.TxtAccent));
             Assert.Equal(PanelTheme.ColPrimary, PanelTheme.ChipOn.normal.background.GetPixel(0, 0));
 
             UnityStub.Click("恢复默认配色");
             UnityStub.Step();
-            Assert.Equal("#15171C", Stored("窗口背景色"));
+            Assert.Equal("#15171C", _plugin.Stored("窗口背景色"));
             UnityStub.Press(KeyCode.F3);
             UnityStub.Step();
         }

@@ -26,9 +26,6 @@ namespace DangerWarning.Tests
             for (int i = 0; i < count; i++) UnityStub.Step();
         }
 
-        private string Stored(string key) =>
-            File.ReadAllLines(_plugin.ConfigFile).First(l => l.StartsWith(key + " = ")).Substring(key.Length + 3);
-
         [Fact]
         public void Panel_F3Opens_AToggleOnATabSavesItsEntry_F3Closes()
         {
@@ -102,22 +99,22 @@ namespace DangerWarning.Tests
             Frames(1);
             UnityStub.Click("＋");
             Frames(1);
-            Assert.Equal("1.1", Stored("面板缩放"));
+            Assert.Equal("1.1", _plugin.Stored("面板缩放"));
             for (int i = 0; i < 6; i++)
             {
                 UnityStub.Click("－");
                 Frames(1);
             }
-            Assert.Equal("0.6", Stored("面板缩放"));
+            Assert.Equal("0.6", _plugin.Stored("面板缩放"));
             for (int i = 0; i < 20; i++)
             {
                 UnityStub.Click("＋");
                 Frames(1);
             }
-            Assert.Equal("2.5", Stored("面板缩放"));
+            Assert.Equal("2.5", _plugin.Stored("面板缩放"));
             UnityStub.Click("重置");
             Frames(1);
-            Assert.Equal("1", Stored("面板缩放"));
+            Assert.Equal("1", _plugin.Stored("面板缩放"));
             UnityStub.Press(KeyCode.F3);
             Frames();
         }
@@ -134,7 +131,7 @@ namespace DangerWarning.Tests
             scene.Set(config.PanelRectH, 560f);
             config.SavePanelRect(new Rect(100.6f, 50.4f, 800.5f, 2000f));
             Assert.Equal(new Rect(101f, 50f, 800f, 1000f), config.LoadPanelRect());
-            Assert.Equal("101", Stored("面板窗口 X"));
+            Assert.Equal("101", _plugin.Stored("面板窗口 X"));
         }
 
         [Fact]
@@ -153,7 +150,7 @@ namespace DangerWarning.Tests
             Frames();
             UnityStub.Press(KeyCode.K, KeyCode.LeftControl);
             Frames();
-            Assert.Equal("Ctrl+K", Stored("菜单按键"));
+            Assert.Equal("Ctrl+K", _plugin.Stored("菜单按键"));
 
             UnityStub.Press(KeyCode.F3);
             Frames();
@@ -169,10 +166,10 @@ namespace DangerWarning.Tests
             Frames(1);
             UnityStub.Press(KeyCode.Escape);
             Frames();
-            Assert.Equal("Ctrl+K", Stored("菜单按键"));
+            Assert.Equal("Ctrl+K", _plugin.Stored("菜单按键"));
             UnityStub.Click("清除");
             Frames(1);
-            Assert.Equal(string.Empty, Stored("菜单按键"));
+            Assert.Equal(string.Empty, _plugin.Stored("菜单按键"));
             UnityStub.Click("×");
             Frames();
             Assert.False(Open);

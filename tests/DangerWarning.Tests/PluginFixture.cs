@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using BepInEx;
 using DangerWarning;
@@ -30,6 +31,10 @@ namespace DangerWarning.Tests
         public string ConfigFile => Path.Combine(Paths.ConfigPath, "DangerWarning.cfg");
 
         public string Log => _log.ToString();
+
+        /// <summary>The value stored for a key in the cfg file.</summary>
+        public string Stored(string key) =>
+            File.ReadAllLines(ConfigFile).First(l => l.StartsWith(key + " = ")).Substring(key.Length + 3);
 
         private sealed class Tee : TextWriter
         {
