@@ -3,6 +3,13 @@ using Zorro.Core;
 
 namespace DangerWarning
 {
+	/// <summary>受群系门控的功能。</summary>
+	internal enum MapFeature
+	{
+		Frog,
+		SporeBomb
+	}
+
 	/// <summary>
 	/// 场景门控 —— 某些危险只存在于特定群系，在别处就不报。
 	///
@@ -13,13 +20,6 @@ namespace DangerWarning
 	///
 	/// 地图信息还没加载完时认不出群系，这时一律放行。
 	/// </summary>
-	/// <summary>受群系门控的功能。</summary>
-	internal enum MapFeature
-	{
-		Frog,
-		SporeBomb
-	}
-
 	internal static class BiomeGate
 	{
 		// 群系查询结果缓存 0.5 秒，避免每次提醒都查。
