@@ -57,6 +57,7 @@ namespace DangerWarning
             GeneralConfig.Refresh();
             CondorLineConfig.Refresh();
             CondorWarningConfig.Refresh();
+            if (!CondorWarningConfig.Active) CondorWarningState.Clear();
             FrogBeaconConfig.Refresh();
             SporeBombConfig.Refresh();
             SpiderLineHost.ApplyConfig();

@@ -77,7 +77,8 @@ namespace DangerWarning.Tests
             using var scene = new TestScene();
             Character me = scene.Player("Me", new Vector3(0f, 0f, 0f));
             Character.localCharacter = me;
-            Condor(new Vector3(0f, 20f, 10f)).Swoop(me);
+            Condor condor = Condor(new Vector3(0f, 20f, 10f));
+            condor.Swoop(me);
             UnityStub.Step();
 
             GuiRecord[] hud = Hud();
@@ -91,6 +92,20 @@ namespace DangerWarning.Tests
             Assert.NotEmpty(Hud());
             UnityStub.Run(0.1f);
             Assert.Empty(Hud());
+
+            // The master switch going off takes a warning on screen with it, for good.
+            condor.Swoop(me);
+            UnityStub.Step();
+            Assert.NotEmpty(Hud());
+            scene.Set(DangerWarningConfig.Instance.MasterEnabled, false);
+            UnityStub.Step();
+            Assert.Empty(Hud());
+            DangerWarningConfig.Instance.MasterEnabled.Value = true;
+            UnityStub.Step();
+            Assert.Empty(Hud());
+            condor.Swoop(me);
+            UnityStub.Step();
+            Assert.NotEmpty(Hud());
         }
 
         [Fact]
