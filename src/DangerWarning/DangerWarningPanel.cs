@@ -219,7 +219,7 @@ internal sealed class DangerWarningPanel : StandardMenu.ModPanelBase
         }
 
         // The new combo is written to disk immediately, like every other setting on this panel.
-        KeyComboBindRow(Loc("菜单按键", "Menu key"), Cfg.MenuKey.Value, v => { Cfg.MenuKey.Value = v; Cfg.MenuKey.ConfigFile.Save(); }, this,
+        KeyComboBindRow(Loc("菜单按键", "Menu key"), Cfg.MenuKey.Value, v => { Cfg.MenuKey.Value = v; Cfg.MenuKey.ConfigFile.Save(); }, Cfg.MenuKey,
             Loc("点击后按下新按键；可按住 Ctrl/Alt/Shift 再按主键组合，Esc 取消", "Click then press a key; hold Ctrl/Alt/Shift to combine, Esc cancels"));
 
         GUILayout.Label(Loc("打开方式", "Open mode"), StandardMenu.PanelTheme.Sub);
@@ -294,7 +294,7 @@ internal sealed class DangerWarningPanel : StandardMenu.ModPanelBase
                 SporeBombConfig.RescanKeyEntry.Value = v;
                 SporeBombConfig.RescanKeyEntry.ConfigFile.Save();
             },
-            this,
+            SporeBombConfig.RescanKeyEntry,
             Loc("可选：给重扫绑定一个组合键，留空表示不绑定", "Optional hotkey for the rescan; empty = unbound"));
         StandardMenu.PanelWidgets.EndCard();
 

@@ -174,5 +174,31 @@ namespace DangerWarning.Tests
             Frames();
             Assert.False(Open);
         }
+
+        [Fact]
+        public void KeyRows_EachWaitsOnItsOwn_ARebindGoesToTheRowClicked()
+        {
+            using var scene = new TestScene();
+            scene.Set(DangerWarningConfig.Instance.MenuKey, "F3");
+            scene.Set(SporeBombConfig.RescanKeyEntry, "F9");
+            UnityStub.Press(KeyCode.F3);
+            Frames();
+            UnityStub.Click("通用");
+            Frames(1);
+            UnityStub.Click("F3");
+            Frames(1);
+            UnityStub.Click("孢子炸弹");
+            Frames(1);
+            Assert.DoesNotContain("请按下组合键…", Captions());
+            UnityStub.Click("F9");
+            Frames(1);
+            UnityStub.Press(KeyCode.F7);
+            Frames();
+            Assert.Equal("F7", _plugin.Stored("Rescan Key"));
+            Assert.Equal("F3", _plugin.Stored("菜单按键"));
+            UnityStub.Click("×");
+            Frames();
+            Assert.False(Open);
+        }
     }
 }
