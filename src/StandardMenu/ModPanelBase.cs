@@ -402,6 +402,8 @@ namespace StandardMenu
                 else
                 {
                     _captureSetter = setter;
+                    // A combo capture left open on another row would otherwise take this key.
+                    _comboSetter = null;
                     _captureToken = token;
                     // Keyboard focus is cleared so the next key press is not taken by a focused
                     // text field.
