@@ -56,7 +56,7 @@ namespace DangerWarning
             if (bottomY > topPos.y - 0.5f) bottomY = topPos.y - 0.5f;
             if (bottomY < topPos.y - _castDistance) bottomY = topPos.y - _castDistance;
 
-            if (Visible && _lastBottomY == bottomY) return;
+            if (Visible && _lastBottomY == bottomY && _topPosition == topPos) return;
             Visible = true;
             _lastBottomY = bottomY;
 
