@@ -72,14 +72,14 @@ internal sealed class CondorWarningHudBehaviour : MonoBehaviour
 
         Vector2 size = Measure(text);
 
-        float selfW = Screen.width * CondorWarningConfig.PosX.Value;
-        float selfY = Screen.height * CondorWarningConfig.PosY.Value;
+        float centerX = Screen.width * CondorWarningConfig.PosX.Value;
+        float centerY = Screen.height * CondorWarningConfig.PosY.Value;
 
         // The label is centred on PosX/PosY, then clamped fully on screen. Max(0, …) pins a label
         // wider than the screen to the left edge. Example: width 1920, PosX 1, label 300 → x 1770,
         // clamped to 1620.
-        float rectX = Mathf.Clamp(selfW - size.x * 0.5f, 0f, Mathf.Max(0f, Screen.width - size.x));
-        float rectY = Mathf.Clamp(selfY - size.y * 0.5f, 0f, Mathf.Max(0f, Screen.height - size.y));
+        float rectX = Mathf.Clamp(centerX - size.x * 0.5f, 0f, Mathf.Max(0f, Screen.width - size.x));
+        float rectY = Mathf.Clamp(centerY - size.y * 0.5f, 0f, Mathf.Max(0f, Screen.height - size.y));
 
         Rect rect = new Rect(rectX, rectY, size.x, size.y);
 

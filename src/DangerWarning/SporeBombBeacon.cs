@@ -33,10 +33,10 @@ namespace DangerWarning
         {
             // Calling Init more than once keeps the existing texture.
             if (_pixel != null) return;
-            var snap = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-            snap.hideFlags = HideFlags.HideAndDontSave;
-            snap.filterMode = FilterMode.Point;
-            _pixel = snap;
+            var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+            texture.hideFlags = HideFlags.HideAndDontSave;
+            texture.filterMode = FilterMode.Point;
+            _pixel = texture;
             _pixel.SetPixel(0, 0, Color.white);
             _pixel.Apply();
         }
@@ -97,15 +97,15 @@ namespace DangerWarning
                 // Screen y grows upward but GUI y grows downward, so both ends are flipped. For
                 // example, with a 1080 high screen, a base at y 200 and a top at y 500 become 880
                 // and 580. The rect then starts at 580 with height 300.
-                float topY = scrH - bottomScreen.y;
-                float bottomScreenY = scrH - topScreen.y;
+                float yBottom = scrH - bottomScreen.y;
+                float yTop = scrH - topScreen.y;
                 _candidates.Add(new Beam
                 {
                     Depth = bottomScreen.z,
                     CenterX = bottomScreen.x,
                     PixelWidth = Mathf.Clamp(Mathf.Abs(rightScreen.x - leftScreen.x), minWidth, maxWidth),
-                    Y = Mathf.Min(topY, bottomScreenY),
-                    PixelHeight = Mathf.Max(1f, Mathf.Abs(topY - bottomScreenY)),
+                    Y = Mathf.Min(yBottom, yTop),
+                    PixelHeight = Mathf.Max(1f, Mathf.Abs(yBottom - yTop)),
                 });
             }
 

@@ -141,16 +141,16 @@ namespace DangerWarning
             // 先沿父链收集路径，直到命中终点或撞到已缓存的已知结果；
             // 再把这一段的结果整段回填，同一父链上的其他渲染器下一次即可直接命中。
             PathBuffer.Clear();
-            Transform node2 = start;
+            Transform current = start;
             Transform result = null;
 
-            for (; node2 != null; node2 = node2.parent)
+            for (; current != null; current = current.parent)
             {
                 Transform cached;
                 // A cache hit ends the walk, and its stored result, null included, is copied to
                 // every node collected below it. For example, once renderer A under X under root R
                 // has cached A, X and R, a sibling B under X reaches R after one lookup.
-                if (RootCache.TryGetValue(node2.GetInstanceID(), out cached))
+                if (RootCache.TryGetValue(current.GetInstanceID(), out cached))
                 {
                     result = cached;
                     break;
@@ -158,10 +158,10 @@ namespace DangerWarning
 
                 // The node is added before the name test so that a matching root also caches to
                 // itself.
-                PathBuffer.Add(node2);
-                if (IsSporeBombName(node2.name))
+                PathBuffer.Add(current);
+                if (IsSporeBombName(current.name))
                 {
-                    result = node2;
+                    result = current;
                     break;
                 }
             }

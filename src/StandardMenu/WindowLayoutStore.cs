@@ -181,8 +181,8 @@ namespace StandardMenu
 					}
 
 					// 居中一半大小的区域 = 拖动
-					var headerRect = new Rect(f.x + f.width * 0.25f, f.y + f.height * 0.25f, f.width * 0.5f, f.height * 0.5f);
-					if (headerRect.Contains(mp))
+					var dragRect = new Rect(f.x + f.width * 0.25f, f.y + f.height * 0.25f, f.width * 0.5f, f.height * 0.5f);
+					if (dragRect.Contains(mp))
 					{
 						_dragging = true;
 						_activeId = id;
@@ -229,9 +229,9 @@ namespace StandardMenu
 		{
 			var activeN = WindowSlotRegistry.ActiveCount;
 			// Two columns when more than one slot is active; index 3 then sits at column 1, row 1.
-			var x = activeN > 1 ? 2 : 1;
-			var col = x > 0 ? index % x : 0;
-			var row = x > 0 ? index / x : index;
+			var columns = activeN > 1 ? 2 : 1;
+			var col = columns > 0 ? index % columns : 0;
+			var row = columns > 0 ? index / columns : index;
 
 			var m = WindowSlotRegistry.Margin;
 			var g = WindowSlotRegistry.Gap;
