@@ -152,14 +152,13 @@ namespace DangerWarning
             }
 
             // 第二遍：只画最近的 beaconCap 个。
-            int drawLimit = beaconCap;
             int count = _candidates.Count;
             // Sorting happens only above the cap, and ascending depth keeps the nearest blobs.
             // Under the cap, blobs draw in dictionary order.
-            if (count > drawLimit)
+            if (count > beaconCap)
             {
                 _candidates.Sort(ByDepth);
-                count = drawLimit;
+                count = beaconCap;
             }
 
             for (int i = 0; i < count; i++)

@@ -143,7 +143,6 @@ namespace StandardMenu
 			string note, string noteEn)
 		{
 			// With no config entry, Read returns the default hex and Write does nothing.
-			var captured = entry;
 			return new PanelColorItem
 			{
 				Name = name,
@@ -151,8 +150,8 @@ namespace StandardMenu
 				Note = note,
 				NoteEn = noteEn,
 				Fallback = fallback,
-				Read = () => captured != null ? captured.Value : fallback,
-				Write = hex => { if (captured != null) captured.Value = hex; },
+				Read = () => entry != null ? entry.Value : fallback,
+				Write = hex => { if (entry != null) entry.Value = hex; },
 			};
 		}
 
