@@ -487,7 +487,7 @@ namespace StandardMenu
                 // Only a bare Esc cancels. Esc with a modifier is recorded as a combo.
                 if (pressed == KeyCode.Escape && !HasAnyModifier(e))
                 {
-                    Notify(Loc("已取消按键设置。", "Key binding cancelled."), MaxScale);
+                    Notify(Loc("已取消按键设置。", "Key binding cancelled."));
                 }
                 else
                 {
@@ -499,17 +499,17 @@ namespace StandardMenu
                     bool meta = e.command || KeyComboUtil.HeldMeta();
                     string combo = KeyComboUtil.Format(ctrl, alt, shift, meta, pressed);
                     _comboSetter?.Invoke(combo);
-                    Notify(Loc("已设置为 ", "Set to ") + combo, MaxScale);
+                    Notify(Loc("已设置为 ", "Set to ") + combo);
                 }
             }
             else if (pressed == KeyCode.Escape)
             {
-                Notify(Loc("已取消按键设置。", "Key binding cancelled."), MaxScale);
+                Notify(Loc("已取消按键设置。", "Key binding cancelled."));
             }
             else
             {
                 _captureSetter?.Invoke(pressed);
-                Notify(Loc("已设置为 ", "Set to ") + pressed.ToString(), MaxScale);
+                Notify(Loc("已设置为 ", "Set to ") + pressed.ToString());
             }
 
             // Capture ends after any handled key, whether bound or cancelled.
